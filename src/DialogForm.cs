@@ -8,7 +8,7 @@ using System.Windows.Forms;
 
 namespace DorlaBex
 {
-    internal class DialogForm : SASForm
+    internal partial class DialogForm : SASForm
     {
         /// <summary>
         /// Used with SetWindowLongPtr, this index sets the owner of a top-level window rather than
