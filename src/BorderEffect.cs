@@ -95,7 +95,9 @@ namespace DorlaBex
             cp.Height = mCoordinates.Height;
             cp.Width = mCoordinates.Width;
 
-            cp.Style = unchecked((int)(Win32Interop.WindowStyleFlags.WS_DISABLED | Win32Interop.WindowStyleFlags.WS_POPUP | Win32Interop.WindowStyleFlags.WS_VISIBLE));
+            // The strip is created hidden; the ShowWindow call at the end shows it.
+            cp.Caption = String.Empty;
+            cp.Style = unchecked((int)(Win32Interop.WindowStyleFlags.WS_DISABLED | Win32Interop.WindowStyleFlags.WS_POPUP));
             // WS_EX_LAYERED is what allows UpdateLayeredWindow in LoadImage to draw the per-pixel
             // alpha shadow.
             cp.ExStyle = (int)(Win32Interop.WindowStyleFlags.WS_EX_LAYERED | Win32Interop.WindowStyleFlags.WS_EX_NOACTIVATE);

@@ -16,7 +16,6 @@ namespace DorlaBex
         public enum WindowStyleFlags : uint
         {
             WS_POPUP = 0x80000000,
-            WS_VISIBLE = 0x10000000,
             WS_DISABLED = 0x08000000,
             WS_EX_LAYERED = 0x00080000,
             WS_EX_NOACTIVATE = 0x08000000

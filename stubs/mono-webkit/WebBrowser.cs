@@ -1,8 +1,10 @@
 // Stand-in for a browser engine (a renderer) under Mono's WebBrowser control. It draws nothing and
 // runs no script: Go(url) writes the url to standard output and raises LoadStarted, LoadCommited
-// and LoadFinished for it on the UI thread, unless the control has been shut down by then.
+// and LoadFinished for it on the UI thread, unless the control has been shut down by then. An
+// exception in their handlers goes to Application.ThreadException, as from a message loop.
 using System;
 using System.Threading;
+using System.Windows.Forms;
 using Mono.WebBrowser;
 using Mono.WebBrowser.DOM;
 
@@ -27,13 +29,20 @@ namespace Mono.WebKit
         {
             SynchronizationContext.Current.Post(state =>
             {
-                if (mShutdown) return;
-                Console.WriteLine("Loading " + url);
-                LoadStarted?.Invoke(this, new LoadStartedEventArgs(url, null));
-                if (mShutdown) return;
-                LoadCommited?.Invoke(this, new LoadCommitedEventArgs(url));
-                if (mShutdown) return;
-                LoadFinished?.Invoke(this, new LoadFinishedEventArgs(url));
+                try
+                {
+                    if (mShutdown) return;
+                    Console.WriteLine("Loading " + url);
+                    LoadStarted?.Invoke(this, new LoadStartedEventArgs(url, null));
+                    if (mShutdown) return;
+                    LoadCommited?.Invoke(this, new LoadCommitedEventArgs(url));
+                    if (mShutdown) return;
+                    LoadFinished?.Invoke(this, new LoadFinishedEventArgs(url));
+                }
+                catch (System.Exception e)
+                {
+                    Application.OnThreadException(e);
+                }
             }, null);
         }
 
