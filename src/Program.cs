@@ -367,8 +367,7 @@ namespace DorlaBex
                                 wnesName = wnesName.Substring(0, Math.Min(wnesName.Length, 256));
 
                                 // The initial count is 0, so waiters block until the first
-                                // instance releases. That release is not in the code shown, and a
-                                // later instance waiting here stays blocked until one happens.
+                                // instance releases it once its UI has ended.
                                 using (Semaphore s = new Semaphore(0, 1, wnesName, out createdNew))
                                 {
                                     if (createdNew)
@@ -396,6 +395,7 @@ namespace DorlaBex
                                             exeResult = ShowUI(productId, productName, companyName, startUi, ownerWnd, false);
                                             m.ReleaseMutex();
                                         }
+                                        s.Release();
                                     }
                                     else
                                     {
