@@ -30,6 +30,14 @@ namespace DorlaBex.Tests
         }
 
         /// <summary>
+        /// Writes UiDefinitions.xml with these Ui elements' attributes.
+        /// </summary>
+        public void DefineUis(params string[] uis)
+        {
+            Write("UiDefinitions.xml", "<UiDefinitions>" + string.Concat(uis.Select(ui => "<Ui " + ui + " />")) + "</UiDefinitions>");
+        }
+
+        /// <summary>
         /// Runs stubs/run with the arguments and returns what it wrote to standard output.
         /// </summary>
         public static string Run(params string[] args)
@@ -46,9 +54,12 @@ namespace DorlaBex.Tests
             };
             using (Process process = Process.Start(startInfo))
             {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
+                System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
+                bool exited = process.WaitForExit(20000);
+                if (!exited)
+                    process.Kill();
+                Xunit.Assert.True(exited, "The program did not end.");
+                return output.Result;
             }
         }
 
