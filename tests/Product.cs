@@ -2,6 +2,11 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+
+using Stardock.ApplicationServices;
+using Xunit;
 
 namespace DorlaBex.Tests
 {
@@ -11,6 +16,11 @@ namespace DorlaBex.Tests
     class Product
     {
         public const string Company = "DorlaBexTests";
+
+        /// <summary>
+        /// The file that a run's file descriptor 3 writes to, for -responsepipe=3.
+        /// </summary>
+        static readonly string sResponsePath = Path.Combine(Path.GetTempPath(), "DorlaBexResponse.bin");
 
         public readonly string Name;
         public readonly string Folder;
@@ -23,6 +33,8 @@ namespace DorlaBex.Tests
                 Directory.Delete(Folder, true);
             Directory.CreateDirectory(Folder);
         }
+
+        public static Result Response => (Result)BitConverter.ToInt32(File.ReadAllBytes(sResponsePath), 0);
 
         public void Write(string file, string text)
         {
@@ -38,9 +50,10 @@ namespace DorlaBex.Tests
         }
 
         /// <summary>
-        /// Runs stubs/run with the arguments and returns what it wrote to standard output.
+        /// Runs stubs/run with the arguments and returns what it wrote to standard output. The run
+        /// must end by itself within 20 seconds, or, with waitFor, is ended once a line holds that.
         /// </summary>
-        public static string Run(params string[] args)
+        public static string Run(string[] args, string waitFor = null)
         {
             string root = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "stubs", "run")))
@@ -48,24 +61,35 @@ namespace DorlaBex.Tests
 
             ProcessStartInfo startInfo = new ProcessStartInfo("sh")
             {
-                Arguments = string.Join(" ", new[] { Path.Combine(root, "stubs", "run") }.Concat(args).Select(a => "'" + a + "'")),
+                Arguments = "-c 'exec \"$0\" \"$@\" 3>" + sResponsePath + "' " +
+                            string.Join(" ", new[] { Path.Combine(root, "stubs", "run") }.Concat(args).Select(a => "'" + a + "'")),
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
             using (Process process = Process.Start(startInfo))
             {
-                System.Threading.Tasks.Task<string> output = process.StandardOutput.ReadToEndAsync();
-                bool exited = process.WaitForExit(20000);
-                if (!exited)
+                Task<string> read = Task.Run(() =>
+                {
+                    StringBuilder output = new StringBuilder();
+                    for (string line; (line = process.StandardOutput.ReadLine()) != null;)
+                    {
+                        output.AppendLine(line);
+                        if (waitFor != null && line.Contains(waitFor))
+                            process.Kill();
+                    }
+                    return output.ToString();
+                });
+                bool ended = read.Wait(20000);
+                if (!ended)
                     process.Kill();
-                Xunit.Assert.True(exited, "The program did not end.");
-                return output.Result;
+                Assert.True(ended, "The program did not end.");
+                return read.Result;
             }
         }
 
-        public string Run(string options)
+        public string Run(string options, string waitFor = null)
         {
-            return Run(("-prodid=7 -prodname=" + Name + " -company=" + Company + " " + options).Split(' '));
+            return Run(("-prodid=7 -prodname=" + Name + " -company=" + Company + " " + options).Split(' '), waitFor);
         }
     }
 }
