@@ -52,7 +52,7 @@ namespace DorlaBex.Tests
 
                 string args = "-prodid=7 -prodname=" + product.Name + " -company=" + Product.Company +
                               " -prodver=1.0 -responsepipe=" + pipe.SafeFileHandle.DangerousGetHandle() + " " + options;
-                typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args.Split(' ') });
+                InvokeMain(args);
             }
             Application.ThreadException -= onError;
 
@@ -61,6 +61,11 @@ namespace DorlaBex.Tests
             byte[] response = File.ReadAllBytes(pipePath);
             Assert.Equal(4, response.Length);
             return (Result)BitConverter.ToInt32(response, 0);
+        }
+
+        public static void InvokeMain(string args)
+        {
+            typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args.Split(' ') });
         }
     }
 }
