@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -41,8 +42,8 @@ namespace DorlaBex
             int x = center.X - (width / 2);
             int y = center.Y - (height / 2);
 
-            x = System.Math.Max(area.Left, System.Math.Min(x, area.Right - width));
-            y = System.Math.Max(area.Top, System.Math.Min(y, area.Bottom - height));
+            x = Math.Max(area.Left, Math.Min(x, area.Right - width));
+            y = Math.Max(area.Top, Math.Min(y, area.Bottom - height));
 
             return new Point(x, y);
         }
