@@ -38,6 +38,7 @@ namespace DorlaBex
 
                 if (!iconStream.Valid)
                 {
+                    iconStream.Dispose();
                     iconStream = new SASFileStream("company.ico");
                 }
 
@@ -45,6 +46,8 @@ namespace DorlaBex
                 {
                     this.Icon = new Icon(iconStream);
                 }
+
+                iconStream.Dispose();
             }
 
             float scaleX = 1.0f;
@@ -72,6 +75,9 @@ namespace DorlaBex
             wb.DocumentTitleChanged += OnDocumentTitleChanged;
             wb.DocumentCompleted += OnDocumentCompleted;
             wb.Navigated += OnDocumentNavigated;
+            // Navigated comes before the new page's title has loaded, so the Google approval
+            // page is read again once the whole page has loaded.
+            wb.DocumentCompleted += (sender, e) => OnDocumentNavigated(sender, new WebBrowserNavigatedEventArgs(e.Url));
         }
 
         protected virtual void SetFormLocation()
@@ -111,7 +117,8 @@ namespace DorlaBex
             // page has loaded, and only on the first such load.
             if (wb.ReadyState == WebBrowserReadyState.Complete)
             {
-                if (mOwnerWnd != IntPtr.Zero)
+                // A hidden owner counts as no owner, as in the constructor.
+                if ((mOwnerWnd != IntPtr.Zero) && Win32Interop.IsWindowVisible(mOwnerWnd))
                 {
                     this.Show();
 
@@ -183,10 +190,11 @@ namespace DorlaBex
                     this.Close(Result.Failure);
                 }
             }
-            else if (wb.Url.AbsoluteUri.StartsWith(@"https://accounts.google.com/o/oauth2/approval", StringComparison.InvariantCultureIgnoreCase))
+            else if ((wb.ReadyState == WebBrowserReadyState.Complete) && e.Url.AbsoluteUri.StartsWith(@"https://accounts.google.com/o/oauth2/approval", StringComparison.InvariantCultureIgnoreCase))
             {
                 // Google's approval page reports the result in its title as "Success Code="
-                // followed by the code; any other title counts as failure.
+                // followed by the code; any other title counts as failure. The title is read only
+                // once the whole page has loaded.
                 if (wb.DocumentTitle.StartsWith("Success Code=", StringComparison.InvariantCultureIgnoreCase))
                 {
                     string[] parts = wb.DocumentTitle.Split(new char[] { '=' });
