@@ -48,7 +48,12 @@ namespace DorlaBex
         {
 
             Timer tm = (Timer)sender;
-            // The timer is stopped on the first tick, so the lookup runs only once.
+            // The browser's content windows exist once the page has loaded and the form has shown
+            // itself, so the lookup waits for that; the timer is then stopped, so it runs only once.
+            if (!this.Visible)
+            {
+                return;
+            }
             tm.Stop();
 
             //find the most deeply nested browser control inside the window
