@@ -175,6 +175,10 @@ namespace DorlaBex
                 }
             }
 
+            nineline.Dispose();
+            corner.Dispose();
+            corner2.Dispose();
+
             LoadImage();
 
             Win32Interop.ShowWindow(Handle, (int)WindowShowStyle.ShowNoActivate);
