@@ -75,8 +75,8 @@ namespace DorlaBex
             wb.DocumentTitleChanged += OnDocumentTitleChanged;
             wb.DocumentCompleted += OnDocumentCompleted;
             wb.Navigated += OnDocumentNavigated;
-            // Navigated comes before the new page's title has loaded, so the Google approval
-            // page is read again once the whole page has loaded.
+            // Navigated comes before the new page's title has loaded, so the sign-in check also
+            // runs once the whole page has loaded; the Google approval page is read only then.
             wb.DocumentCompleted += (sender, e) => OnDocumentNavigated(sender, new WebBrowserNavigatedEventArgs(e.Url));
         }
 
