@@ -361,14 +361,14 @@ namespace DorlaBex
                                 // There is one semaphore per product and start UI. A second
                                 // request for the same UI while the first is pending waits for it,
                                 // then reports Cancelled instead of showing a duplicate.
-                                string wnesName = String.Format("Local\\DorlaBex_{0}_{1}", productName, startUi);
+                                string semaphoreName = String.Format("Local\\DorlaBex_{0}_{1}", productName, startUi);
 
                                 // Event names have a length limit, so we need to truncate it
-                                wnesName = wnesName.Substring(0, Math.Min(wnesName.Length, 256));
+                                semaphoreName = semaphoreName.Substring(0, Math.Min(semaphoreName.Length, 256));
 
                                 // The initial count is 0, so waiters block until the first
                                 // instance releases it once its UI has ended.
-                                using (Semaphore s = new Semaphore(0, 1, wnesName, out createdNew))
+                                using (Semaphore s = new Semaphore(0, 1, semaphoreName, out createdNew))
                                 {
                                     if (createdNew)
                                     {
