@@ -313,8 +313,7 @@ namespace DorlaBex
                         try
                         {
                             Result result = Sas.Initialize(productId, productName, companyName, productVersion);
-                            // Any result other than zero is treated as failure here.
-                            if ((uint)result != 0)
+                            if (result != Result.Succeeded)
                             {
                                 MessageBox.Show("Failed to initialize SdAppServices.");
                                 return;
@@ -467,7 +466,7 @@ namespace DorlaBex
         static void DeactivateProduct(int productId, string productName, string companyName, string version, bool showSurvey)
         {
             Result result = Sas.Initialize(productId, productName, companyName, version);
-            if ((uint)result != 0)
+            if (result != Result.Succeeded)
             {
                 MessageBox.Show("Failed to initialize SdAppServices.");
                 return;
