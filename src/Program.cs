@@ -255,23 +255,9 @@ namespace DorlaBex
                             string updateInfoPath = updateInfoFolder + "\\UpdateInfo.dat";
 
                             // Without UpdateInfo.dat there is nothing to stash for the toast, so
-                            // the caller gets Cancelled. The listing in ls is built but not used.
+                            // the caller gets Cancelled.
                             if (!File.Exists(updateInfoPath))
                             {
-
-                                string ls = "(folder does not exist)";
-                                try
-                                {
-                                    if (Directory.Exists(updateInfoFolder))
-                                        ls = string.Join("\n", Directory.GetFiles(updateInfoFolder));
-
-                                }
-                                catch (Exception ex)
-                                {
-                                    ls = $"err: {ex.Message}";
-                                }
-
-
                                 // Notify the caller that we have exited, if an execution response pipe was opened
                                 if (hasResponsePipe)
                                 {
