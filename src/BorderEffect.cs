@@ -109,10 +109,10 @@ namespace DorlaBex
 
             // Both resources must be in the assembly under these exact names. A missing stream
             // makes the Bitmap constructor throw.
-            var nineline = new Bitmap(GetType().Module.Assembly.GetManifestResourceStream("DorlaBex.Resources.Shadow.png"));
+            var edge = new Bitmap(GetType().Module.Assembly.GetManifestResourceStream("DorlaBex.Resources.Shadow.png"));
             var corner = new Bitmap(GetType().Module.Assembly.GetManifestResourceStream("DorlaBex.Resources.Shadow_Corner.png"));
-            Bitmap corner2 = (Bitmap)corner.Clone();
-            corner2.RotateFlip(RotateFlipType.RotateNoneFlipX);
+            Bitmap mirroredCorner = (Bitmap)corner.Clone();
+            mirroredCorner.RotateFlip(RotateFlipType.RotateNoneFlipX);
          
             // The bitmap is sized once from the creation rectangle. After a resize the window is
             // moved and resized, but this image is not redrawn.
@@ -131,29 +131,29 @@ namespace DorlaBex
                         // The corners take one strip-width at each end, and the loop fills the
                         // span between them one column at a time.
                         g.DrawImageUnscaled(corner, 0, 0);
-                        g.DrawImageUnscaled(corner2, cp.Width - mScaledWidth, 0);
+                        g.DrawImageUnscaled(mirroredCorner, cp.Width - mScaledWidth, 0);
                         for (int i = mScaledWidth; i < cp.Width - mScaledWidth; i++)
                         {
-                            g.DrawImageUnscaled(nineline, i, 0);
+                            g.DrawImageUnscaled(edge, i, 0);
                         }
                         break;
 
                     // Side strips have no corners. They run only the height of the host, because
                     // the top and bottom strips already cover the corners.
                     case LocationType.Left:
-                        nineline.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                        edge.RotateFlip(RotateFlipType.Rotate270FlipNone);
                         for (int i = 0; i < cp.Height; i++)
                         {
-                            g.DrawImageUnscaled(nineline, 0, i);
+                            g.DrawImageUnscaled(edge, 0, i);
                         }
                         
                         break;
 
                     case LocationType.Right:
-                        nineline.RotateFlip(RotateFlipType.Rotate90FlipNone);
+                        edge.RotateFlip(RotateFlipType.Rotate90FlipNone);
                         for (int i = 0; i < cp.Height; i++)
                         {
-                            g.DrawImageUnscaled(nineline, 0, i);
+                            g.DrawImageUnscaled(edge, 0, i);
                         }
 
                         break;
@@ -161,23 +161,23 @@ namespace DorlaBex
                     case LocationType.Bottom:
                         // Rotate180FlipX is a vertical flip, so the top images are mirrored to
                         // face down while the left and right corners keep their sides.
-                        nineline.RotateFlip(RotateFlipType.Rotate180FlipX);
+                        edge.RotateFlip(RotateFlipType.Rotate180FlipX);
                         corner.RotateFlip(RotateFlipType.Rotate180FlipX);
-                        corner2.RotateFlip(RotateFlipType.Rotate180FlipX);
+                        mirroredCorner.RotateFlip(RotateFlipType.Rotate180FlipX);
 
                         g.DrawImageUnscaled(corner, 0, 0);
-                        g.DrawImageUnscaled(corner2, cp.Width - mScaledWidth, 0);
+                        g.DrawImageUnscaled(mirroredCorner, cp.Width - mScaledWidth, 0);
                         for (int i = mScaledWidth; i < cp.Width - mScaledWidth; i++)
                         {
-                            g.DrawImageUnscaled(nineline, i, 0);
+                            g.DrawImageUnscaled(edge, i, 0);
                         }
                         break;
                 }
             }
 
-            nineline.Dispose();
+            edge.Dispose();
             corner.Dispose();
-            corner2.Dispose();
+            mirroredCorner.Dispose();
 
             LoadImage();
 
@@ -211,7 +211,7 @@ namespace DorlaBex
                 Win32Interop.Size newSize = new Win32Interop.Size(mShadow.Width, mShadow.Height);
                 Win32Interop.Point sourceLocation = new Win32Interop.Point(0, 0);
                 Win32Interop.Point newLocation = new Win32Interop.Point(mCoordinates.X, mCoordinates.Y);
-                //blend ahpla
+                // blend alpha
                 Win32Interop.BLENDFUNCTION blend = new Win32Interop.BLENDFUNCTION();
                 blend.BlendOp = Win32Interop.AC_SRC_OVER;
                 blend.BlendFlags = 0;
