@@ -348,7 +348,7 @@ namespace DorlaBex
                                 // then reports Cancelled instead of showing a duplicate.
                                 string semaphoreName = String.Format("Local\\DorlaBex_{0}_{1}", productName, startUi);
 
-                                // Event names have a length limit, so we need to truncate it
+                                // Semaphore names have a length limit, so we need to truncate it
                                 semaphoreName = semaphoreName.Substring(0, Math.Min(semaphoreName.Length, 256));
 
                                 // The initial count is 0, so waiters block until the first
